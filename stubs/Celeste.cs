@@ -53,7 +53,7 @@ namespace Celeste
             ActiveFont.DrawOutline(Time, timePosition, timeJustify, timeScale, timeColor, stroke, Color.Black);
             Vector2 chapterPosition = position + new Vector2(0f, -40f), chapterJustify = new(.5f, 0f), chapterScale = scale * .7f;
             Color chapterColor = Color.LightGray, nameColor = Color.White;
-            Vector2 ticketPosition = position, ticketSize = new(600f, 120f), portraitPosition = position, portraitSize = new(200f, 200f), cardPosition = position, cardSize = new(800f, 300f);
+            Vector2 ticketPosition = position, ticketSize = scale, portraitPosition = position, portraitSize = scale, cardPosition = position, cardSize = scale;
             Color ticketColor = Color.White, portraitColor = Color.White, cardColor = Color.White;
             string name = Name;
             Vector2 namePosition = position + new Vector2(0f, -60f);

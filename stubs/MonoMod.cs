@@ -9,7 +9,7 @@ using HarmonyLib;
 
 namespace MonoMod.Cil
 {
-    public enum MoveType { Before, AfterLabel, After }
+    public enum MoveType { AfterLabel }
 
     /// <summary>The body of the method being hooked, one instruction an entry.</summary>
     public class ILContext
@@ -25,12 +25,10 @@ namespace MonoMod.Cil
 
     public class ILCursor
     {
-        readonly ILContext context;
-
-        public ILCursor(ILContext context) => this.context = context;
+        public ILCursor(ILContext context) => Instrs = context.Instrs;
 
         public int Index { get; set; }
-        public List<CodeInstruction> Instrs => context.Instrs;
+        public List<CodeInstruction> Instrs { get; }
         public CodeInstruction Next => Index < Instrs.Count ? Instrs[Index] : null;
 
         /// <summary>

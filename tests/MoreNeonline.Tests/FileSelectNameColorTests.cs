@@ -99,13 +99,13 @@ public class FileSelectNameColorTests
         Assert.DoesNotContain(lines, line => line.Contains("hidden"));
     }
 
+    /// <summary>Has the slot's label shape, with the Button in local 5, and none of the later places.</summary>
     static void LabelOnly(OuiFileSelectSlot.Button first)
     {
-        Vector2 position = Vector2.Zero, justify = position, scale = Vector2.One;
-        float stroke = 2f;
+        Vector2 position = Vector2.Zero, justify = position, scale = Vector2.One, size = scale;
         Color color = Color.White;
         OuiFileSelectSlot.Button button = first;
-        ActiveFont.DrawOutline(button.Label, position, justify, scale, color, stroke, Color.Black);
+        ActiveFont.DrawOutline(button.Label, position, justify, scale, color, 2f, Color.Black);
     }
 
     [Fact]
