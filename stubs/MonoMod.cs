@@ -9,7 +9,7 @@ using HarmonyLib;
 
 namespace MonoMod.Cil
 {
-    public enum MoveType { AfterLabel }
+    public enum MoveType { AfterLabel, After }
 
     /// <summary>The body of the method being hooked, one instruction an entry.</summary>
     public class ILContext
@@ -33,14 +33,15 @@ namespace MonoMod.Cil
 
         /// <summary>
         /// Finds from the cursor the first run of consecutive instructions that match the predicates in order and
-        /// moves the cursor after it; where none is found the cursor stays and false is returned.
+        /// moves the cursor to its first instruction (AfterLabel) or after it (After); where none is found the
+        /// cursor stays and false is returned.
         /// </summary>
         public bool TryGotoNext(MoveType moveType, params Func<CodeInstruction, bool>[] predicates)
         {
             for (int start = Index; start + predicates.Length <= Instrs.Count; start++)
                 if (predicates.Select((match, i) => match(Instrs[start + i])).All(matched => matched))
                 {
-                    Index = start + predicates.Length;
+                    Index = moveType == MoveType.After ? start + predicates.Length : start;
                     return true;
                 }
             return false;

@@ -95,6 +95,7 @@ public class FileSelectNameColorTests
         string[] lines = RenderHooked(Start(), () => Logger.Log(LogLevel.Verbose, "Other", "hidden"));
         Assert.Contains($"(Verbose) {Tag} Dumping orig_Render's body:", lines);
         Assert.Contains("ldloc.s Celeste.OuiFileSelectSlot+Button (5)", lines);
+        Assert.Contains($"(Debug) {Tag} Found label border render CIL @ ldloc.s Celeste.OuiFileSelectSlot+Button (5)", lines);
         Assert.Equal(12, lines.Count(line => line.StartsWith($"(Debug) {Tag}")));
         Assert.DoesNotContain(lines, line => line.Contains("hidden"));
     }

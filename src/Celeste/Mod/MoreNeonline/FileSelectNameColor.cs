@@ -41,7 +41,7 @@ namespace Celeste.Mod.MoreNeonline
             Logger.Log(LogLevel.Verbose, LogID, $"Dumping {Name_OuiFileSelectSlot_Render}'s body:");
             Logger.Log(LogLevel.Verbose, LogID, il.ToString());
             //Label Outline
-            if (!c.TryGotoNext(MoveType.AfterLabel,
+            if (!c.TryGotoNext(MoveType.After,
                 instr => instr.MatchLdloc(5),
                 instr => instr.MatchLdfld<OuiFileSelectSlot.Button>(nameof(OuiFileSelectSlot.Button.Label))
                 
@@ -55,7 +55,7 @@ namespace Celeste.Mod.MoreNeonline
             }
             // The cursor sits after the two matched instructions, so Index-2 is the first of them.
             Logger.Log(LogLevel.Debug, LogID, $"Found label border render CIL @ {c.Instrs[c.Index-2]}");
-            if (!c.TryGotoNext(MoveType.AfterLabel, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")) )
+            if (!c.TryGotoNext(MoveType.After, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")) )
             {
                 Logger.Log(LogLevel.Error, LogID, $"Could not find {nameof(Color)}.{nameof(Color.Black)} when rendering label border!");
                 Logger.Log(LogLevel.Error, LogID, "[call valuetype Microsoft.Xna.Framework.Color Microsoft.Xna.Framework.Color::get_Black()]");
@@ -68,7 +68,7 @@ namespace Celeste.Mod.MoreNeonline
             c.EmitDelegate<Func<Color, Color>>(OverrideLabelBorderColor);
 
             //File time
-            if (!c.TryGotoNext(MoveType.AfterLabel,
+            if (!c.TryGotoNext(MoveType.After,
                 instr => instr.MatchLdarg0(),
                 instr => instr.MatchLdfld<OuiFileSelectSlot>(nameof(OuiFileSelectSlot.Time))
 
@@ -79,7 +79,7 @@ namespace Celeste.Mod.MoreNeonline
                 return;
             }
             Logger.Log(LogLevel.Debug, LogID, $"Found file time render CIL @ {c.Instrs[c.Index-2]}");
-            if (!c.TryGotoNext(MoveType.AfterLabel, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
+            if (!c.TryGotoNext(MoveType.After, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
             {
                 Logger.Log(LogLevel.Error, LogID, $"Could not find {nameof(Color)}.{nameof(Color.Black)} when rendering file time!");
                 Logger.Log(LogLevel.Error, LogID, "[call valuetype Microsoft.Xna.Framework.Color Microsoft.Xna.Framework.Color::get_Black()]");
@@ -90,7 +90,7 @@ namespace Celeste.Mod.MoreNeonline
             c.EmitDelegate<Func<Color, Color>>(OverrideTimeColor);
             
             //Filename
-            if (!c.TryGotoNext(MoveType.AfterLabel,
+            if (!c.TryGotoNext(MoveType.After,
                 instr => instr.MatchLdloc(24),
                 instr => instr.MatchLdloc(25),
                 instr => instr.MatchLdcR4(.5f),
@@ -105,7 +105,7 @@ namespace Celeste.Mod.MoreNeonline
             }
             // Five instructions were matched here, hence Index-5.
             Logger.Log(LogLevel.Debug, LogID, $"Found filename render CIL @ {c.Instrs[c.Index - 5]}");
-            if (!c.TryGotoNext(MoveType.AfterLabel, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
+            if (!c.TryGotoNext(MoveType.After, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
             {
                 Logger.Log(LogLevel.Error, LogID, $"Could not find {nameof(Color)}.{nameof(Color.Black)} when rendering filename!");
                 Logger.Log(LogLevel.Error, LogID, "[call valuetype Microsoft.Xna.Framework.Color Microsoft.Xna.Framework.Color::get_Black()]");
@@ -116,7 +116,7 @@ namespace Celeste.Mod.MoreNeonline
             c.EmitDelegate<Func<Color, Color>>(OverrideNameColor);
             
             //Chapter name
-            if (!c.TryGotoNext(MoveType.AfterLabel,
+            if (!c.TryGotoNext(MoveType.After,
                 instr => instr.MatchLdarg0(),
                 instr => instr.MatchLdfld<OuiFileSelectSlot>(nameof(OuiFileSelectSlot.FurthestArea))
 
@@ -127,7 +127,7 @@ namespace Celeste.Mod.MoreNeonline
                 return;
             }
             Logger.Log(LogLevel.Debug, LogID, $"Found chapter name render CIL @ {c.Instrs[c.Index - 2]}");
-            if (!c.TryGotoNext(MoveType.AfterLabel, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
+            if (!c.TryGotoNext(MoveType.After, instr => instr.MatchCall<Color>($"get_{nameof(Color.Black)}")))
             {
                 Logger.Log(LogLevel.Error, LogID, $"Could not find {nameof(Color)}.{nameof(Color.Black)} when rendering chapter name!");
                 Logger.Log(LogLevel.Error, LogID, "[call valuetype Microsoft.Xna.Framework.Color Microsoft.Xna.Framework.Color::get_Black()]");
