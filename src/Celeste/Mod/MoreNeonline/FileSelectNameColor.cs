@@ -14,7 +14,7 @@ namespace Celeste.Mod.MoreNeonline
         /// orig_Render is hooked rather than Render, so the change lands in the body that actually
         /// draws the slot.
         /// </summary>
-        static readonly MethodInfo m_OuiFileSelectSlot_Render = typeof(OuiFileSelectSlot).GetMethod(nameof(OuiFileSelectSlot.orig_Render), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+        static readonly MethodInfo m_OuiFileSelectSlot_Render = typeof(OuiFileSelectSlot).GetMethod(nameof(OuiFileSelectSlot.orig_Render), BindingFlags.Instance | BindingFlags.Public);
         const string Name_OuiFileSelectSlot_Render = nameof(OuiFileSelectSlot.orig_Render);
         static ILHook Hook_OuiFileSelectSlot_Render;
 
